@@ -16,7 +16,7 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
     static class IikoExtensions
     {
         public const string FrontName = "Eta CashRegister";
-        public static void Debug(this ILog log, object data, bool debug, [System.Runtime.CompilerServices.CallerMemberName] string ClassName = "", [System.Runtime.CompilerServices.CallerLineNumber] long LineNumber = 0, [System.Runtime.CompilerServices.CallerFilePath] string filename = "")
+        public static void Debug(this ILog log, object data, bool debug, [System.Runtime.CompilerServices.CallerMemberName] string memberName = "", [System.Runtime.CompilerServices.CallerLineNumber] long LineNumber = 0, [System.Runtime.CompilerServices.CallerFilePath] string filename = "")
         {
             // The early return skips JSON serialization of data when debug output is off.
             if (debug == false)
@@ -26,7 +26,7 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
 
             // The caller's member, file and line are filled in by the compiler through the
             // caller-info attributes.
-            log.Debug($"{ClassName} (file:{Path.GetFileName(filename)} , line {LineNumber}) ::\n{t}", debug);
+            log.Debug($"{memberName} (file:{Path.GetFileName(filename)} , line {LineNumber}) ::\n{t}", debug);
         }
         public static void Debug (this ILog log, string text, bool debug)
         {
@@ -61,17 +61,17 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
         /// </summary>
         public static string GetUuid()
         {
-            string e = string.Empty;
+            string uuid = string.Empty;
             try
             {
-                e = File.ReadAllText(Path.Combine(UuidPath, $"prev_uuid.dat"));
+                uuid = File.ReadAllText(Path.Combine(UuidPath, $"prev_uuid.dat"));
             }
             catch
             {
                 
             }
 
-            return e;
+            return uuid;
         }
         #endregion
 
@@ -185,7 +185,7 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
         /// Returns null when anything in the try block fails, so callers must check the result
         /// before submitting.
         /// </summary>
-        public static SubmitReceiptsRequest GenerateRequest(Resto.Front.Api.Data.Device.Tasks.ChequeTask chequeTask, bool debug, EtaCashRegisterSettings etaSettings, EtaContext _context, Guid deviceId)
+        public static SubmitReceiptsRequest GenerateRequest(Resto.Front.Api.Data.Device.Tasks.ChequeTask chequeTask, bool debug, EtaCashRegisterSettings etaSettings, EtaContext context, Guid deviceId)
         {
             PluginContext.Log.Debug("GenerateRequest :: started.", debug);
 
@@ -257,30 +257,30 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
                     var price = (double)((item.Price ?? 0) * (item.Amount ?? 0));
 
                     // Unrounded VAT-exclusive gross. The discount below is taken from this value,
-                    // not from _grossTotal, so the rounding of the gross is not counted twice.
+                    // not from roundedGrossTotal, so the rounding of the gross is not counted twice.
                     // Example: price 114 at 14% gives 100.
                     double grossTotal = (double)(price / (1 + ((double)percent / 100)));
 
-                    double _grossTotal = Round5(((double)price / (1 + ((double)percent / 100))));
-                    double _netTotal = Round5((double)(item.Sum ?? 0) / (1 + ((double)percent / 100)));
-                    double _unitPrice = Round5((double)(item.Price ?? 0) / (1 + ((double)percent / 100)));
+                    double roundedGrossTotal = Round5(((double)price / (1 + ((double)percent / 100))));
+                    double netTotal = Round5((double)(item.Sum ?? 0) / (1 + ((double)percent / 100)));
+                    double unitPrice = Round5((double)(item.Price ?? 0) / (1 + ((double)percent / 100)));
 
                     // Discount is the VAT-exclusive gross minus the VAT-exclusive sum actually
                     // charged. Example: gross 100 and sum 57 (net 50) give a discount of 50.
-                    var _itemDiscount = Round5(grossTotal - _netTotal);
+                    var itemDiscount = Round5(grossTotal - netTotal);
 
-                    var _itemDiscountOld = grossTotal - _netTotal;
+                    var unroundedItemDiscount = grossTotal - netTotal;
 
                     // diff is the rounding error that Round5 adds to the discount, and NetSale
                     // subtracts it again. Example: a discount of 1.234564 rounds to 1.23456, so
                     // diff is about -0.000004.
-                    var diff = _itemDiscount - _itemDiscountOld;
+                    var diff = itemDiscount - unroundedItemDiscount;
 
-                    if (_itemDiscountOld != 0)
-                        PluginContext.Log.Warn($"{item.Name} - ({_itemDiscountOld}) Exist discount difference {(decimal)diff}");
+                    if (unroundedItemDiscount != 0)
+                        PluginContext.Log.Warn($"{item.Name} - ({unroundedItemDiscount}) Exist discount difference {(decimal)diff}");
 
                     // Self-assignment; the discount is left exactly as rounded above.
-                    _itemDiscount = _itemDiscount;
+                    itemDiscount = itemDiscount;
 
                     var _iIncreaseSum = Round5((double)(item.IncreaseSum ?? 0) / (1 + ((double)percent / 100)));
 
@@ -297,15 +297,15 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
                         ItemCode = $"EG-{etaSettings.Rin.Value}-{item.Code}",
                         UnitType = "EA",
                         Quantity = Round5((double)item.Amount.Value),
-                        UnitPrice = _unitPrice,
-                        NetSale = Round5(_grossTotal - _itemDiscount - diff),
-                        TotalSale = _grossTotal,
+                        UnitPrice = unitPrice,
+                        NetSale = Round5(roundedGrossTotal - itemDiscount - diff),
+                        TotalSale = roundedGrossTotal,
                         Total = Round5((double)(item.Sum ?? 0)),
-                        CommercialDiscountData = _itemDiscount > 0 ? new List<SubmitReceiptDiscount>()
+                        CommercialDiscountData = itemDiscount > 0 ? new List<SubmitReceiptDiscount>()
                         {
                             new SubmitReceiptDiscount()
                             {
-                                Amount = _itemDiscount,
+                                Amount = itemDiscount,
                                 Description = "Discount"
                             }
                         } : null,
@@ -314,7 +314,7 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
                             new SubmitReceiptTaxableItem()
                             {
                                 TaxType = "T1",
-                                Amount = Round5((double)(item.Sum ?? 0) - _netTotal),
+                                Amount = Round5((double)(item.Sum ?? 0) - netTotal),
                                 SubType = "V009",
                                 Rate = (double)item.Vat.GetDefaultTax()
                             }
@@ -330,31 +330,31 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
 
                     item.TaxableItems.ForEach(tax =>
                     {
-                        var v = taxTotals.FirstOrDefault(x => x.TaxType == tax.TaxType);
-                        if (v == null)
+                        var taxTotal = taxTotals.FirstOrDefault(x => x.TaxType == tax.TaxType);
+                        if (taxTotal == null)
                         {
-                            v = new SubmitReceiptTaxTotal()
+                            taxTotal = new SubmitReceiptTaxTotal()
                             {
                                 Amount = 0,
                                 TaxType = tax.TaxType
                             };
 
-                            taxTotals.Add(v);
+                            taxTotals.Add(taxTotal);
                         }
 
-                        v.Amount += tax.Amount;
+                        taxTotal.Amount += tax.Amount;
                     });
 
                     // Only lines whose discount is above zero add to TotalCommercialDiscount. The
                     // total stays null when no line is discounted, so it is left out of the
                     // receipt.
-                    var promocodeDiscount = item.CommercialDiscountData?.Sum(x => x.Amount) ?? 0;
-                    if (promocodeDiscount > 0)
+                    var commercialDiscount = item.CommercialDiscountData?.Sum(x => x.Amount) ?? 0;
+                    if (commercialDiscount > 0)
                     {
                         if (SubmitReceipt.TotalCommercialDiscount == null)
                             SubmitReceipt.TotalCommercialDiscount = 0;
 
-                        SubmitReceipt.TotalCommercialDiscount += promocodeDiscount;
+                        SubmitReceipt.TotalCommercialDiscount += commercialDiscount;
 
                         PluginContext.Log.Debug($"GenerateRequest :: {item.Description} finished", debug);
                     }
@@ -406,7 +406,7 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
                 // for the same order. This is empty if that receipt was never stored.
                 if (chequeTask.IsRefund || chequeTask.IsCancellation)
                 {
-                    var exist = _context.GetExistOrderById(chequeTask.OrderId, false);
+                    var exist = context.GetExistOrderById(chequeTask.OrderId, false);
 
                     var dto = exist?.EtaData?.FromJsonBinary<SubmitReceipt>();
 
@@ -418,11 +418,11 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
                 // Uuid is still "" at this point, so the hash covers the receipt with an empty
                 // uuid field. Any change to the receipt made after this line is not covered by the
                 // hash.
-                var jjsong = JsonConvert.SerializeObject(SubmitReceipt, UploaderExtension.SerializerSettings);
+                var json = JsonConvert.SerializeObject(SubmitReceipt, UploaderExtension.SerializerSettings);
 
-                PluginContext.Log.Debug(jjsong, debug);
+                PluginContext.Log.Debug(json, debug);
 
-                SubmitReceipt.Header.Uuid = EtaSerializeExtension.SerializeHash(jjsong);
+                SubmitReceipt.Header.Uuid = EtaSerializeExtension.SerializeHash(json);
 
                 PluginContext.Log.Debug(SubmitReceipt, debug);
             }
@@ -471,11 +471,11 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
         /// Yields chunks of nSize items in order, and the last chunk holds whatever is left.
         /// Example: 65 items give chunks of 30, 30 and 5. A list with no items yields nothing.
         /// </summary>
-        public static IEnumerable<List<T>> SplitList<T>(List<T> locations, int nSize = 30)
+        public static IEnumerable<List<T>> SplitList<T>(List<T> items, int nSize = 30)
         {
-            for (int i = 0; i < locations.Count; i += nSize)
+            for (int i = 0; i < items.Count; i += nSize)
             {
-                yield return locations.GetRange(i, Math.Min(nSize, locations.Count - i));
+                yield return items.GetRange(i, Math.Min(nSize, items.Count - i));
             }
         }
     }
