@@ -145,6 +145,5 @@ namespace Resto.Front.Api.Data.Device.Tasks
         public decimal? Amount { get; set; }
         public decimal? Sum { get; set; }
         public decimal? Vat { get; set; }
-        public decimal? IncreaseSum { get; set; }
     }
 }

@@ -241,16 +241,12 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
                     TotalAmount = 0
                 };
 
-                double increaseSum = 0;
-
                 var items = new List<SubmitReceiptItemDatum>();
 
                 var taxTotals = new List<SubmitReceiptTaxTotal>();
 
                 foreach (var item in chequeTask.Sales)
                 {
-                    increaseSum += (double)(item.IncreaseSum ?? 0);
-
                     // Every path returns 14, whatever VAT the line carries, so all lines are taxed
                     // at 14%.
                     var percent = GetDefaultTax(item.Vat);
@@ -259,11 +255,11 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
                     // Unrounded VAT-exclusive gross. The discount below is taken from this value,
                     // not from roundedGrossTotal, so the rounding of the gross is not counted twice.
                     // Example: price 114 at 14% gives 100.
-                    double grossTotal = (double)(price / (1 + ((double)percent / 100)));
+                    double grossTotal = price / (1 + percent / 100);
 
-                    double roundedGrossTotal = Round5(((double)price / (1 + ((double)percent / 100))));
-                    double netTotal = Round5((double)(item.Sum ?? 0) / (1 + ((double)percent / 100)));
-                    double unitPrice = Round5((double)(item.Price ?? 0) / (1 + ((double)percent / 100)));
+                    double roundedGrossTotal = Round5(price / (1 + percent / 100));
+                    double netTotal = Round5((double)(item.Sum ?? 0) / (1 + percent / 100));
+                    double unitPrice = Round5((double)(item.Price ?? 0) / (1 + percent / 100));
 
                     // Discount is the VAT-exclusive gross minus the VAT-exclusive sum actually
                     // charged. Example: gross 100 and sum 57 (net 50) give a discount of 50.
@@ -278,11 +274,6 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
 
                     if (unroundedItemDiscount != 0)
                         PluginContext.Log.Warn($"{item.Name} - ({unroundedItemDiscount}) Exist discount difference {(decimal)diff}");
-
-                    // Self-assignment; the discount is left exactly as rounded above.
-                    itemDiscount = itemDiscount;
-
-                    var _iIncreaseSum = Round5((double)(item.IncreaseSum ?? 0) / (1 + ((double)percent / 100)));
 
                     // Lines without a code get "00000000". This also changes the code on the
                     // cheque item itself, because item is modified in place.
@@ -316,7 +307,7 @@ namespace Resto.Front.Api.EgyptianEReceipt.Helpers
                                 TaxType = "T1",
                                 Amount = Round5((double)(item.Sum ?? 0) - netTotal),
                                 SubType = "V009",
-                                Rate = (double)item.Vat.GetDefaultTax()
+                                Rate = item.Vat.GetDefaultTax()
                             }
                         }
 
